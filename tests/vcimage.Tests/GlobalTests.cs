@@ -16,7 +16,6 @@ namespace vcimage.Tests
             var primary = new InvalidOperationException("primary");
             var nested = new ArgumentException("nested");
             string report = new ModuleLoadExceptionHandlerException("failed", primary, nested).ToString();
-            Assert.StartsWith("\nCrtImplementationDetails.ModuleLoadExceptionHandlerException: failed\n", report);
             Assert.Contains("--- Start of primary exception ---\n" + primary + "\n--- End of primary exception ---", report);
             Assert.Contains("--- Start of nested exception ---\n" + nested + "\n--- End of nested exception ---", report);
             Assert.Equal("\nCrtImplementationDetails.ModuleLoadExceptionHandlerException: failed\n--- Start of primary exception ---\n\n--- End of primary exception ---\n\n--- Start of nested exception ---\n\n--- End of nested exception ---\n",
