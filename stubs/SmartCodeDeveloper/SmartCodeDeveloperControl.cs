@@ -90,12 +90,12 @@ namespace TechnoRiver.SmartCodeDeveloper
         }
 
         /// <summary>
-        /// Writes a placeable Windows Metafile of the control's size in twips (1440 a inch).
+        /// Writes a placeable Windows Metafile of the control's size (pixels at 96 dpi) in twips, 1440 an inch.
         /// </summary>
         public void SaveMetafile(string fileName)
         {
             const int twips = 1440;
-            var wmf = new WmfDocument { Width = Width * 15, Height = Height * 15 };
+            var wmf = new WmfDocument { Width = Width * twips / 96, Height = Height * twips / 96 };
             wmf.Format.Unit = twips;
             PointF textAt;
             List<RectangleF> bars = LayoutBars(twips, twips, out textAt);
