@@ -21,18 +21,18 @@ namespace vcimage
 
         public Form1()
         {
-            // flag1 becomes true only after InitializeComponent returns, so the finally disposes
+            // initialized becomes true only after InitializeComponent returns, so the finally disposes
             // the half-built form only when setup threw; the exception still propagates to the
             // caller.
-            bool flag1 = false;
+            bool initialized = false;
             try
             {
                 this.InitializeComponent();
-                flag1 = true;
+                initialized = true;
             }
             finally
             {
-                if (!flag1)
+                if (!initialized)
                     base.Dispose(true);
             }
         }
