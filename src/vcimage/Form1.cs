@@ -63,10 +63,7 @@ namespace vcimage
             // every component it holds.
             if (this.components == null)
                 return;
-            IDisposable components;
-            if ((components = this.components) == null)
-                return;
-            components.Dispose();
+            this.components.Dispose();
         }
 
         private void InitializeComponent()
