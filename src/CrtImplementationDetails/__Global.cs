@@ -106,12 +106,7 @@ namespace CrtImplementationDetails
             // and end markers around an empty line.
             string inner = (this.InnerException != null) ? this.InnerException.ToString() : string.Empty;
             string nestedText = (this.NestedException != null) ? this.NestedException.ToString() : string.Empty;
-            object[] args = new object[4];
-            args[0] = this.GetType();
-            args[1] = this.Message ?? string.Empty;
-            args[2] = inner ?? string.Empty;
-            args[3] = nestedText ?? string.Empty;
-            return string.Format(formatString, args);
+            return string.Format(formatString, this.GetType(), this.Message ?? string.Empty, inner, nestedText);
         }
 
         [System.Security.SecurityCritical]
